@@ -4,14 +4,8 @@ using System.Windows.Forms;
 using System.Collections;
 using CWBASEINTERFACESLib;
 using SDKTYPELIBLib;
-using ZenbeFen.Generic;
-using ZenbeFen.TypeLibrary;
-using ZenbeFen.ComModule;
-using ZenbeFen.DataTransferManager;
 using ZenbeFen.JobManager;
-using ZenbeFen.Helpers;
 using CWGenericBase;
-using CWJobManager;
 using XPComponent.CustomSDK1Manager;
 
 namespace CWGenericXPBase
@@ -788,8 +782,9 @@ namespace XPComponent.CustomSDK1Manager
       if (result)
       {
         XmlValidatingReader vr = new XmlValidatingReader(fs, XmlNodeType.Document, null);
-        // A null resolver stops the reader from fetching external resources while validating.
-        vr.XmlResolver = null;
+        // A resolver that holds nothing stops the reader from fetching external resources while
+        // validating; a null one would make the validator skip the schema as well.
+        vr.XmlResolver = new System.Xml.Resolvers.XmlPreloadedResolver(System.Xml.Resolvers.XmlKnownDtds.None);
         System.Xml.Schema.XmlSchema theSchema;
         try
         {

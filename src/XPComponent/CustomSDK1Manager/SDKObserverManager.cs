@@ -4,7 +4,6 @@ using System.Collections;
 using CWBaseDefinitions;
 using CWGenericBase;
 using CWGenericXPBase;
-using CWJOBMANAGERLib;
 using SDKTYPELIBLib;
 
 namespace XPComponent.CustomSDK1Manager

@@ -8,7 +8,6 @@ using System.IO;
 
 using CWGenericBase;
 using CWBaseDefinitions;
-using CWJobManager;
 
 
 

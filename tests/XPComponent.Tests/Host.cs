@@ -1,0 +1,47 @@
+using System;
+using System.IO;
+using CWBaseDefinitions;
+using CWGenericBase;
+using XPComponent.CustomSDK1Manager;
+
+namespace XPComponent.Tests
+{
+  // The host's part, as a DTM sets up the manager: DTM, business object, comm module with its
+  // device, the manager initialised and registered with the DTM's components.
+  internal class Host
+  {
+    public static readonly string DataPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data");
+
+    public readonly CWBaseDTM Dtm;
+    public readonly CWCustomBusinessObject BO;
+    public readonly ModbusDevice Device;
+    public readonly CWBaseComm Comm;
+    public readonly XPCustomManager Manager = new XPCustomManager();
+
+    public Host(string dataPath = null)
+    {
+      Dtm = new CWBaseDTM(dataPath ?? DataPath);
+      BO = new CWCustomBusinessObject(Dtm);
+      Device = new ModbusDevice(16, 8, new byte[] { 0x0E, 0x01, 0x42 });
+      Comm = new CWBaseComm(Device);
+      Manager.InitializeComponent(Dtm, Comm, BO, Dtm.Tracer);
+      Dtm.Components.Register(Manager);
+    }
+
+    public Host GoOnline()
+    {
+      Dtm.CurrentState = FDT_STATE.FS_GOINGONLINE;
+      return this;
+    }
+
+    // A data path holding the shipped schema and the given SDKConf.xml.
+    public static string DataPathWith(string sdkConf)
+    {
+      string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+      Directory.CreateDirectory(dir);
+      File.Copy(Path.Combine(DataPath, "SDKConf.xsd"), Path.Combine(dir, "SDKConf.xsd"));
+      File.WriteAllText(Path.Combine(dir, "SDKConf.xml"), sdkConf);
+      return dir;
+    }
+  }
+}
