@@ -441,6 +441,13 @@ namespace CWGenericXPBase
     {
     }
 
+    // The manager that shows this channel's objects to its observers; set by
+    // XPCustomManager.StartChannelActiveX.
+    internal XPCustomManager XPManager
+    {
+      set { m_XPManager = value; }
+    }
+
     [ObsoleteAttribute("That function is not supported any longer. Override Dispose function instead.", true)]
     protected override void OnRelease()
     {

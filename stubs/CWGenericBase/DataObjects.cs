@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Runtime.CompilerServices;
 using CWBASEINTERFACESLib;
 using CWBaseDefinitions;
 
@@ -57,9 +58,10 @@ namespace CWGenericBase
     public int PaddingSize { get; set; }
     public char PaddingChar { get; set; }
 
+    // A value type is handed out as a copy, as a typed store boxes it on each read.
     public object Value
     {
-      get { return _Value; }
+      get { return RuntimeHelpers.GetObjectValue(_Value); }
       set { _Value = value; if (ValueGUIDelegates != null) ValueGUIDelegates(value); }
     }
 

@@ -29,5 +29,29 @@ namespace XPComponent.Tests
       host.Manager.GetFunctions(ref functions);
       Assert.Empty(functions.Entries);
     }
+
+    [Fact]
+    public void AMissingFileLoadsNothing()
+    {
+      Host host = new Host(System.IO.Path.GetTempPath()).GoOnline();
+
+      Assert.False(host.Manager.IsHandlingFunction(100));
+      Assert.False(new CWXPConfigReader().LoadSDKConfig(""));
+    }
+
+    [Fact]
+    public void ReaderFindsProgIdsByFunctionAndModuleId()
+    {
+      CWXPConfigReader reader = new CWXPConfigReader();
+      Assert.True(reader.LoadSDKConfig(Host.DataPath + "\\"));
+
+      Assert.Equal("SampleSDK.Diagnosis", reader.GetSDKProgId("101"));
+      Assert.Equal("", reader.GetSDKProgId("999"));
+      Assert.Equal("", reader.GetSDKProgId(""));
+      Assert.Equal("SampleSDK.Parameterization", reader.GetSDKProgIdByModuleId("Parameterization"));
+      Assert.Equal("SampleSDK.Trend", reader.GetSDKProgIdByModuleId("Trend"));
+      Assert.Equal("", reader.GetSDKProgIdByModuleId("Unknown"));
+      Assert.Equal("", reader.GetSDKProgIdByModuleId(null));
+    }
   }
 }

@@ -3,6 +3,7 @@ using System.IO;
 using CWBaseDefinitions;
 using CWGenericBase;
 using XPComponent.CustomSDK1Manager;
+using Xunit;
 
 namespace XPComponent.Tests
 {
@@ -32,6 +33,26 @@ namespace XPComponent.Tests
     {
       Dtm.CurrentState = FDT_STATE.FS_GOINGONLINE;
       return this;
+    }
+
+    // Starts an SDK module by type, as a module or the host does, and gives the running instance.
+    public T Start<T>(string name, string init = "") where T : TestModule
+    {
+      Assert.True(((ICompModuleProvider2)Manager).StartModule(name, typeof(T), init, 0));
+      AsyncStatus status = new AsyncStatus();
+      Manager.RequestModule(name, status);
+      return (T)status.Result;
+    }
+
+    // Opens a GUI function as the frame does: the host's ActiveX request, then the GUI connector.
+    public TestModule OpenGui(int functionId)
+    {
+      string invokeId = "";
+      Dtm.ActiveX.OpenActiveXRequest(functionId, ref invokeId);
+      TestModule module = new TestModule();
+      Dtm.Components.OnInit(invokeId, functionId.ToString());
+      Dtm.Components.OnInnerControlCreated(invokeId, module);
+      return module;
     }
 
     // A data path holding the shipped schema and the given SDKConf.xml.

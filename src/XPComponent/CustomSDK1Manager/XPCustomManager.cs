@@ -397,6 +397,7 @@ namespace XPComponent.CustomSDK1Manager
             string progId = moduleProgID;
             if (dynActivate() == true)
             {
+                Channel.XPManager = this;
 
                 // Channel modules are named by function id alone, so two channel modules for the
                 // same function share a name; the table is still keyed by invoke id.

@@ -1,0 +1,54 @@
+using System.Collections.Generic;
+using CWBaseDefinitions;
+using CWGenericBase;
+using CWGenericXPBase;
+using SDKTYPELIBLib;
+
+namespace XPComponent.Tests
+{
+  // A module's observer callback: attaches to one attribute observer and records the updates.
+  public class Recorder : ISDKObserverCallback
+  {
+    private readonly List<object> _Values = new List<object>();
+    public ISDKObserver Observer;
+    public int Handle;
+
+    public void Update(int hCallback, object Value)
+    {
+      lock (_Values) _Values.Add(Value);
+    }
+
+    public object[] Values
+    {
+      get { lock (_Values) return _Values.ToArray(); }
+    }
+
+    public void Clear()
+    {
+      lock (_Values) _Values.Clear();
+    }
+
+    public static Recorder Observe(ISDKManager manager, ISDKDDObjectID id, enumSDKStdAttributeObserver attribute)
+    {
+      Recorder recorder = new Recorder();
+      recorder.Observer = manager.GetObjectObserver(id).GetStdAttributeObserver(attribute);
+      recorder.Handle = recorder.Observer.Attach(0, recorder);
+      recorder.Observer.Enable(recorder.Handle);
+      return recorder;
+    }
+  }
+
+  // A device's channel, as its DTM writes one: one data object of its own.
+  public class TestChannel : XPCustomGUIChannel
+  {
+    public const int FlowId = 7;
+
+    internal TestChannel(Host host)
+      : base("Channel", host.Dtm, host.Comm, host.BO, false)
+    {
+      CWGenericDataType flow = new CWGenericDataType(FlowId, "Flow", DATATYPES.DATATYPE_FLOAT, 12.5f);
+      flow.Ranges = new object[] { 0f, 100f };
+      DataSet.Add(flow);
+    }
+  }
+}
