@@ -19,10 +19,22 @@ namespace XPComponent.Tests
     public readonly CWBaseComm Comm;
     public readonly XPCustomManager Manager = new XPCustomManager();
 
+    // Objects of the business object: a menu and a level in both data sets, a tag offline only.
+    public const int MenuId = 1, LevelId = 2, TagId = 3;
+
     public Host(string dataPath = null)
     {
       Dtm = new CWBaseDTM(dataPath ?? DataPath);
       BO = new CWCustomBusinessObject(Dtm);
+      foreach (DATASET dataSet in new[] { DATASET.DS_OFFLINE, DATASET.DS_DEVICE })
+      {
+        BO.AddObject(dataSet, new CWGenericDataType(MenuId, "Menu", DATATYPES.DATATYPE_ASCIISTRING, ""));
+        CWGenericDataType level = new CWGenericDataType(LevelId, "Level", DATATYPES.DATATYPE_FLOAT, dataSet == DATASET.DS_OFFLINE ? 40f : 41f);
+        level.Ranges = new object[] { 0f, 100f };
+        level.Unit = "m";
+        BO.AddObject(dataSet, level);
+      }
+      BO.AddObject(DATASET.DS_OFFLINE, new CWGenericDataType(TagId, "Tag", DATATYPES.DATATYPE_ASCIISTRING, "TAG-1"));
       Device = new ModbusDevice(16, 8, new byte[] { 0x0E, 0x01, 0x42 });
       Comm = new CWBaseComm(Device);
       Manager.InitializeComponent(Dtm, Comm, BO, Dtm.Tracer);

@@ -13,7 +13,7 @@ namespace XPComponent.Tests
     public ISDKObserver Observer;
     public int Handle;
 
-    public void Update(int hCallback, object Value)
+    public virtual void Update(int hCallback, object Value)
     {
       lock (_Values) _Values.Add(Value);
     }
@@ -38,10 +38,10 @@ namespace XPComponent.Tests
     }
   }
 
-  // A device's channel, as its DTM writes one: one data object of its own.
+  // A device's channel, as its DTM writes one: a menu and a flow of its own.
   public class TestChannel : XPCustomGUIChannel
   {
-    public const int FlowId = 7;
+    public const int FlowId = 7, MenuId = 8;
 
     internal TestChannel(Host host)
       : base("Channel", host.Dtm, host.Comm, host.BO, false)
@@ -49,6 +49,7 @@ namespace XPComponent.Tests
       CWGenericDataType flow = new CWGenericDataType(FlowId, "Flow", DATATYPES.DATATYPE_FLOAT, 12.5f);
       flow.Ranges = new object[] { 0f, 100f };
       DataSet.Add(flow);
+      DataSet.Add(new CWGenericDataType(MenuId, "Menu", DATATYPES.DATATYPE_ASCIISTRING, ""));
     }
   }
 }

@@ -200,7 +200,13 @@ namespace XPComponent.CustomSDK1Manager
     /// <param name="changedObject">Geaendertes Objekt</param>
     internal void ShowObject(XPCustomGUIChannel Channel, enumSDKAccessType AccessType, CWGenericDataType changedObject)
     {
-      // Channelinterface is not implemented yet.
+      // Only the per-channel observers of this channel and ID are notified.
+      if (changedObject != null && ObjectObserver[(int)AccessType + 2].Contains(changedObject.ID))
+      {
+        foreach (ObjectObserverInfo Info in (ArrayList)ObjectObserver[(int)AccessType + 2][changedObject.ID])
+          if (Info.Channel == Channel)
+            Info.ObjectObserver.ShowObject(changedObject);
+      }
     }
 
     /// <summary>
