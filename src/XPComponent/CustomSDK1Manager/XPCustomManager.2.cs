@@ -375,6 +375,9 @@ namespace XPComponent.CustomSDK1Manager
 			XmlNode node;
 			string	strXPath;
 			dynActivateDianavLoc();
+			// a file that did not load has nothing to look up
+			if (!_bDianavLocActivated)
+				return strResult;
 
 			// if strScope is empty, use GLOBAL
 			if (strScope == "")
@@ -442,6 +445,9 @@ namespace XPComponent.CustomSDK1Manager
 			XmlNode node;
 			string	strXPath;
 			dynActivateDianavLoc();
+			// a file that did not load has nothing to look up
+			if (!_bDianavLocActivated)
+				return strResult;
 
 			// if strScope is empty, use GLOBAL
 			if (strScope == "")
@@ -509,6 +515,9 @@ namespace XPComponent.CustomSDK1Manager
 			XmlNode node;
 			string	strXPath;
 			dynActivateDianavLoc();
+			// a file that did not load has nothing to look up
+			if (!_bDianavLocActivated)
+				return strResult;
 
 			// if strScope is empty, use GLOBAL
 			if (strScope == "")
@@ -579,6 +588,9 @@ namespace XPComponent.CustomSDK1Manager
 
 			// set xpath.
 			dynActivateDianav();
+			// a file that did not load has nothing to look up
+			if (!_bDianavActivated)
+				return strRet;
 
 			XmlNodeList nodes = null;
 			
@@ -623,6 +635,9 @@ namespace XPComponent.CustomSDK1Manager
 
 			// get Dianav xml document, if it was not already been retrieved
 			dynActivateDianav();
+			// a file that did not load has nothing to look up
+			if (!_bDianavActivated)
+				return strRet;
 
 			XmlNodeList nodes = null;
 			
@@ -722,7 +737,9 @@ namespace XPComponent.CustomSDK1Manager
 			{
 				// create and initialize XML validator
 				XmlValidatingReader reader	= new XmlValidatingReader(fileXmlDoc, XmlNodeType.Element, null);
-				reader.XmlResolver = null;
+				// A resolver that holds nothing fetches no external resources; a null one would make
+				// the validator skip the schema as well.
+				reader.XmlResolver = new System.Xml.Resolvers.XmlPreloadedResolver(System.Xml.Resolvers.XmlKnownDtds.None);
 				try
 				{
 					// add schema and set validation type
