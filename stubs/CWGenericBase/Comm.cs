@@ -47,7 +47,6 @@ namespace CWGenericBase
     public ModBusTransactionInfo(TransactionBlock Block, byte Address, byte SubCode, byte[] Data, BaseContextInfo Context)
     {
       ModbusCommandType = SubCode == MEI_READ_DEVICE_ID ? MODBUS_COMMAND.GETMODICODENTITY : MODBUS_COMMAND.RMHOLDREG;
-      this.Address = Address;
       DataRequest = Data;
       ContextInfo = Context;
     }
@@ -55,7 +54,6 @@ namespace CWGenericBase
     public ModBusTransactionInfo(TransactionBlock Block, MODBUS_COMMAND Command, byte Address, UInt16 RegisterStart, UInt16 RegisterQuantity, byte[] Data, BaseContextInfo Context)
     {
       ModbusCommandType = Command;
-      this.Address = Address;
       this.RegisterStart = RegisterStart;
       this.RegisterQuantity = RegisterQuantity;
       DataRequest = Data;
@@ -63,7 +61,6 @@ namespace CWGenericBase
     }
 
     public MODBUS_COMMAND ModbusCommandType { get; private set; }
-    public byte Address { get; private set; }
     public UInt16 RegisterStart { get; private set; }
     public UInt16 RegisterQuantity { get; private set; }
     public byte[] DataRequest { get; private set; }

@@ -302,11 +302,9 @@ namespace CWGenericBase
   {
     public CWChannel(string ChannelName, CWBaseDTM DTMModule, CWBaseComm CommModule, CWBaseBusinessObject BOModule, bool bAsyncMode, params string[] SupportedProtocols)
     {
-      this.ChannelName = ChannelName;
       this.DTMModule = DTMModule;
     }
 
-    public string ChannelName { get; private set; }
     public CWBaseDTM DTMModule { get; private set; }
     public bool Disposed { get; private set; }
 

@@ -85,7 +85,6 @@ namespace CWGenericBase
     public class FunctionEntry
     {
       public string Label;
-      public string Name;
       public int FunctionId;
       public STATUS Status;
       public FEATURE Features;
@@ -100,7 +99,6 @@ namespace CWGenericBase
     {
       FunctionEntry entry = new FunctionEntry();
       entry.Label = Label;
-      entry.Name = Name;
       entry.FunctionId = FunctionId;
       entry.Status = Status;
       entry.Features = Features;

@@ -81,7 +81,6 @@ namespace XPComponent.Tests
       AsyncStatus hart = Send(host, new HartRequest());
       AsyncStatus unknown = Send(host, new ModbusRequest { CommandType = 99 });
       AsyncStatus noData = Send(host, new ModbusRequest { CommandType = (int)enumSDKModBusCommandType.SDK_MODBUS_WRITEHOLDINGREGISTER });
-      Thread.Sleep(100);
 
       Assert.Equal(Unset, hart.Status);
       Assert.Equal(Unset, unknown.Status);
