@@ -138,6 +138,7 @@ namespace CWGenericBase
       lock (this)
       {
         UInt16[] reply = new UInt16[0];
+        byte[] identity = null;
         UInt16[] values;
         int error = 0;
         switch (t.ModbusCommandType)
@@ -170,15 +171,14 @@ namespace CWGenericBase
             reply = new UInt16[] { 0, EventCounter };
             break;
           case MODBUS_COMMAND.GETMODICODENTITY:
+            identity = (byte[])Identity.Clone();
             break;
           default:
             error = ILLEGAL_FUNCTION;
             break;
         }
-        if (t.ModbusCommandType == MODBUS_COMMAND.GETMODICODENTITY)
-          t.DataResponse = (byte[])Identity.Clone();
-        else
-          t.DataResponse = BaseFunctions.ConvertUInt16ArrayToByteArray(reply);
+        // The identity goes out as its bytes, every other reply as big-endian registers.
+        t.DataResponse = identity ?? BaseFunctions.ConvertUInt16ArrayToByteArray(reply);
         t.ModbusErrorCode = error;
         if (error == 0 && t.ModbusCommandType != MODBUS_COMMAND.GETCOMMCOUNTER)
           EventCounter++;

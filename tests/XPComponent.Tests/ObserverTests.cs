@@ -142,13 +142,7 @@ namespace XPComponent.Tests
       Host host = new Host();
       ISDKManager manager = host.Start<TestModule>("M").Manager;
       ISDKObserver observer = manager.GetObjectObserver(manager.GetObjectID(enumSDKAccessType.enOutput, "Level")).GetStdAttributeObserver(enumSDKStdAttributeObserver.SDKOBS_VALUE);
-      DetachingRecorder leaving = new DetachingRecorder { Observer = observer };
-      Recorder staying = new Recorder { Observer = observer };
-      foreach (Recorder recorder in new[] { leaving, staying })
-      {
-        recorder.Handle = observer.Attach(0, recorder);
-        observer.Enable(recorder.Handle);
-      }
+      Recorder leaving = new DetachingRecorder().Attach(observer), staying = new Recorder().Attach(observer);
       CWGenericDataType level = host.BO.GetObject(DATASET.DS_DEVICE, Host.LevelId);
 
       level.Value = 99f;

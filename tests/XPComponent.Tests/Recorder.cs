@@ -28,13 +28,18 @@ namespace XPComponent.Tests
       lock (_Values) _Values.Clear();
     }
 
+    // Attaches this callback to the observer and enables it.
+    public Recorder Attach(ISDKObserver observer)
+    {
+      Observer = observer;
+      Handle = observer.Attach(0, this);
+      observer.Enable(Handle);
+      return this;
+    }
+
     public static Recorder Observe(ISDKManager manager, ISDKDDObjectID id, enumSDKStdAttributeObserver attribute)
     {
-      Recorder recorder = new Recorder();
-      recorder.Observer = manager.GetObjectObserver(id).GetStdAttributeObserver(attribute);
-      recorder.Handle = recorder.Observer.Attach(0, recorder);
-      recorder.Observer.Enable(recorder.Handle);
-      return recorder;
+      return new Recorder().Attach(manager.GetObjectObserver(id).GetStdAttributeObserver(attribute));
     }
   }
 
