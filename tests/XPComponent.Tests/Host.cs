@@ -5,6 +5,10 @@ using CWGenericBase;
 using XPComponent.CustomSDK1Manager;
 using Xunit;
 
+// The host calls the manager from one thread, and the observers' handle counters are static and
+// not synchronized: test classes run one after the other, as the host's calls do.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace XPComponent.Tests
 {
   // The host's part, as a DTM sets up the manager: DTM, business object, comm module with its
