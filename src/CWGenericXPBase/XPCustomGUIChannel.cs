@@ -397,6 +397,7 @@ namespace CWGenericXPBase
     public void Initialize(string strModuleID, int iFunctionId, string strInitialization, SDKTYPELIBLib.ISDKManager SDKManager)
     {
       _SDKManager = SDKManager;
+      _Channel.XPManager = SDKManager as XPCustomManager;
       if (_InnerControl != null)
         _InnerControl.Initialize(strModuleID, iFunctionId, strInitialization, this);
     }
@@ -442,7 +443,7 @@ namespace CWGenericXPBase
     }
 
     // The manager that shows this channel's objects to its observers; set by
-    // XPCustomManager.StartChannelActiveX.
+    // XPCustomManager.StartChannelActiveX and, on the GUI connector's path, by CSDKChannelProxy.Initialize.
     internal XPCustomManager XPManager
     {
       set { m_XPManager = value; }
@@ -503,9 +504,9 @@ namespace CWGenericXPBase
       if (m_XPManager != null)
         if (this.DataSet.Contains(ValueId))
           if (enDataSet == CWBaseDefinitions.DATASET.INPUT_DATA)
-            m_XPManager.ShowObject(SDKTYPELIBLib.enumSDKAccessType.enInput, this.DataSet[ValueId]);
+            m_XPManager.ShowObject(this, SDKTYPELIBLib.enumSDKAccessType.enInput, this.DataSet[ValueId]);
           else
-            m_XPManager.ShowObject(SDKTYPELIBLib.enumSDKAccessType.enOutput, this.DataSet[ValueId]);
+            m_XPManager.ShowObject(this, SDKTYPELIBLib.enumSDKAccessType.enOutput, this.DataSet[ValueId]);
       return true;
     }
 

@@ -227,7 +227,7 @@ namespace CWGenericBase
 
     public string GetLangStringFromLangId(int langId)
     {
-      return new CultureInfo(langId).TwoLetterISOLanguageName;
+      return new CultureInfo(langId & 0x3FF).TwoLetterISOLanguageName;
     }
   }
 

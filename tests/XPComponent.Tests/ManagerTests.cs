@@ -62,6 +62,13 @@ namespace XPComponent.Tests
       Assert.Equal(DATASET.DS_DEVICE, online.DataSet);
       Assert.Equal(FEATURE.FDT_FEATURE_PRIVATE_DIALOG, online.Features);
       Assert.Equal(2, functions.Entries.Count);
+
+      // Going online a second time loads the same templates again, not twice.
+      host.Dtm.CurrentState = FDT_STATE.FS_PHYSICALDEVICEOFFLINE;
+      host.GoOnline();
+      functions = new FunctionInfo();
+      host.Manager.GetFunctions(ref functions);
+      Assert.Equal(2, functions.Entries.Count);
     }
 
     // Job 4
@@ -209,6 +216,12 @@ namespace XPComponent.Tests
       Assert.Contains(host.Dtm.Tracer.Lines, line => line.Contains("NotImplementedException"));
       Assert.Null(unknown.Result);
       Assert.Equal(default(enumSDKAsyncStatus), unknown.Status);
+
+      // With no configuration loaded an unknown id leaves the status object untouched too.
+      AsyncStatus unconfigured = new AsyncStatus();
+      new Host().Manager.RequestModule("Unknown", unconfigured);
+      Assert.Null(unconfigured.Result);
+      Assert.Equal(default(enumSDKAsyncStatus), unconfigured.Status);
     }
 
     // Job 8

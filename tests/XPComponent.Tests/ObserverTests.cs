@@ -1,6 +1,7 @@
 using System;
 using System.Globalization;
 using System.Linq;
+using CWBASEINTERFACESLib;
 using CWBaseDefinitions;
 using CWGenericBase;
 using SDKTYPELIBLib;
@@ -156,28 +157,34 @@ namespace XPComponent.Tests
     }
 
     [Fact]
-    public void AChannelsWriteValueShowsTheObjectToThatChannelsObserversOnly()
+    public void AChannelOpenedThroughItsGuiConnectorShowsItsObjectToItsOwnObserversOnly()
     {
       Host host = new Host();
+      host.Dtm.Functions.AddUserFunction("Channel", "Channel", "", 300, STATUS.FDT_S_FUNC_OFFLINE, FEATURE.FDT_FEATURE_PRIVATE_DIALOG, "Chan", "", DATASET.DS_OFFLINE);
       TestChannel first = new TestChannel(host), second = new TestChannel(host);
-      Recorder[] available = new Recorder[2];
-      Recorder firstValues = null;
+      TestModule firstModule = new TestModule(), secondModule = new TestModule();
+      Recorder firstValues = null, secondValues = null;
       foreach (TestChannel channel in new[] { first, second })
       {
-        TestModule module = new TestModule();
-        host.Manager.StartChannelActiveX(channel, new SDKChannelWrapper(channel, host.Manager), "Chan", 300, channel.GetHashCode().ToString(), module);
-        ISDKDDObjectID flow = module.Manager.GetObjectID(enumSDKAccessType.enOutput, "Flow");
-        available[channel == first ? 0 : 1] = Recorder.Observe(module.Manager, flow, enumSDKStdAttributeObserver.SDKOBS_AVAILABLE);
-        if (channel == first)
-          firstValues = Recorder.Observe(module.Manager, flow, enumSDKStdAttributeObserver.SDKOBS_VALUE);
+        TestModule module = channel == first ? firstModule : secondModule;
+        ICWGUIConnector connector = channel.GetGuiConnector();
+        string invokeId = channel == first ? "G1" : "G2";
+        connector.OnInit(invokeId, "300");
+        connector.OnInnerControlCreated(invokeId, module);
+        Recorder values = Recorder.Observe(module.Manager, module.Manager.GetObjectID(enumSDKAccessType.enOutput, "Flow"), enumSDKStdAttributeObserver.SDKOBS_VALUE);
+        if (channel == first) firstValues = values; else secondValues = values;
       }
-      int firstShown = available[0].Values.Length, secondShown = available[1].Values.Length;
 
+      secondValues.Clear();
       Assert.True(first.WriteValue(DATASET.ONLINE, TestChannel.FlowId, 20f));
-
       Assert.Equal(20f, firstValues.Values.Last());
-      Assert.Equal(firstShown + 1, available[0].Values.Length);
-      Assert.Equal(secondShown, available[1].Values.Length);
+      firstValues.Clear();
+
+      ISDKManager manager = firstModule.Manager;
+      manager.DDProcessing.ExecuteMenuObject(manager.GetObjectID(enumSDKAccessType.enOutput, "Menu"), manager.GetObjectID(enumSDKAccessType.enOutput, "Flow"), 500, null);
+
+      Assert.Equal(new object[] { 20f }, firstValues.Values);
+      Assert.Empty(secondValues.Values);
     }
   }
 }

@@ -194,8 +194,10 @@ namespace XPComponent.CustomSDK1Manager
             if (newState == FDT_STATE.FS_GOINGONLINE)
             {
                 // A fresh reader is created on every going-online transition. The module template
-                // tables are filled again, but they are not cleared first.
+                // tables are cleared and filled again.
                 m_sdkConfigurator = new CWXPConfigReader();
+                m_GUIModuleTemplates.Clear();
+                m_SDKModuleTemplates.Clear();
                 if(m_sdkConfigurator.LoadSDKConfig(DTMModule.DtmDataPath) == true)
                     m_sdkConfigurator.GetModuleInfo(m_GUIModuleTemplates, m_SDKModuleTemplates);
 
@@ -792,7 +794,7 @@ namespace XPComponent.CustomSDK1Manager
                 pSDKAsyncObject.Result = infoEntry.Module;
                 pSDKAsyncObject.Status = enumSDKAsyncStatus.enumSDKAsyncStatusSuccess;
             }
-            else if ((progId = ConfigReader.GetSDKProgIdByModuleId(moduleID)) != "")
+            else if (ConfigReader.LoadedSuccessfully && (progId = ConfigReader.GetSDKProgIdByModuleId(moduleID)) != "")
             {
                 // modules from the SDK configuration
                 ISDKModule mod;
