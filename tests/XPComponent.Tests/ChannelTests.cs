@@ -73,6 +73,34 @@ namespace XPComponent.Tests
       Assert.Equal(6, host.Dtm.Tracer.Lines.Count(line => line.Contains("Invalid GUIConector")));
     }
 
+    // Job 10, a channel's observers: each channel opened through its own GUI connector gets the manager.
+    [Fact]
+    public void AChannelOpenedThroughItsGuiConnectorShowsItsObjectToItsOwnObserversOnly()
+    {
+      Host host = HostWithChannelFunction();
+      TestChannel[] channels = { new TestChannel(host), new TestChannel(host) };
+      TestModule[] modules = { new TestModule(), new TestModule() };
+      Recorder[] values = new Recorder[2];
+      for (int i = 0; i < 2; i++)
+      {
+        ICWGUIConnector connector = channels[i].GetGuiConnector();
+        connector.OnInit("G" + i, "300");
+        connector.OnInnerControlCreated("G" + i, modules[i]);
+        values[i] = Recorder.Observe(modules[i].Manager, modules[i].Manager.GetObjectID(enumSDKAccessType.enOutput, "Flow"), enumSDKStdAttributeObserver.SDKOBS_VALUE);
+      }
+
+      values[1].Clear();
+      Assert.True(channels[0].WriteValue(DATASET.ONLINE, TestChannel.FlowId, 20f));
+      Assert.Equal(20f, values[0].Values.Last());
+      values[0].Clear();
+
+      ISDKManager manager = modules[0].Manager;
+      manager.DDProcessing.ExecuteMenuObject(manager.GetObjectID(enumSDKAccessType.enOutput, "Menu"), manager.GetObjectID(enumSDKAccessType.enOutput, "Flow"), 500, null);
+
+      Assert.Equal(new object[] { 20f }, values[0].Values);
+      Assert.Empty(values[1].Values);
+    }
+
     // Job 17
     [Fact]
     public void TheProxyPassesModuleCallsInwardAndManagerCallsToTheHost()

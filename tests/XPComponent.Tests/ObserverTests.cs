@@ -1,7 +1,6 @@
 using System;
 using System.Globalization;
 using System.Linq;
-using CWBASEINTERFACESLib;
 using CWBaseDefinitions;
 using CWGenericBase;
 using SDKTYPELIBLib;
@@ -154,37 +153,6 @@ namespace XPComponent.Tests
       Assert.True(host.BO.IsObservingValue(DATASET.DS_DEVICE, Host.LevelId));
       observer.Detach(staying.Handle);
       Assert.False(host.BO.IsObservingValue(DATASET.DS_DEVICE, Host.LevelId));
-    }
-
-    [Fact]
-    public void AChannelOpenedThroughItsGuiConnectorShowsItsObjectToItsOwnObserversOnly()
-    {
-      Host host = new Host();
-      host.Dtm.Functions.AddUserFunction("Channel", "Channel", "", 300, STATUS.FDT_S_FUNC_OFFLINE, FEATURE.FDT_FEATURE_PRIVATE_DIALOG, "Chan", "", DATASET.DS_OFFLINE);
-      TestChannel first = new TestChannel(host), second = new TestChannel(host);
-      TestModule firstModule = new TestModule(), secondModule = new TestModule();
-      Recorder firstValues = null, secondValues = null;
-      foreach (TestChannel channel in new[] { first, second })
-      {
-        TestModule module = channel == first ? firstModule : secondModule;
-        ICWGUIConnector connector = channel.GetGuiConnector();
-        string invokeId = channel == first ? "G1" : "G2";
-        connector.OnInit(invokeId, "300");
-        connector.OnInnerControlCreated(invokeId, module);
-        Recorder values = Recorder.Observe(module.Manager, module.Manager.GetObjectID(enumSDKAccessType.enOutput, "Flow"), enumSDKStdAttributeObserver.SDKOBS_VALUE);
-        if (channel == first) firstValues = values; else secondValues = values;
-      }
-
-      secondValues.Clear();
-      Assert.True(first.WriteValue(DATASET.ONLINE, TestChannel.FlowId, 20f));
-      Assert.Equal(20f, firstValues.Values.Last());
-      firstValues.Clear();
-
-      ISDKManager manager = firstModule.Manager;
-      manager.DDProcessing.ExecuteMenuObject(manager.GetObjectID(enumSDKAccessType.enOutput, "Menu"), manager.GetObjectID(enumSDKAccessType.enOutput, "Flow"), 500, null);
-
-      Assert.Equal(new object[] { 20f }, firstValues.Values);
-      Assert.Empty(secondValues.Values);
     }
   }
 }
