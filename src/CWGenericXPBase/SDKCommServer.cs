@@ -88,8 +88,8 @@ namespace CWGenericXPBase
                     try
                     {
                         // Only Modbus requests reach here with MODBUS protocol; both casts throw
-                        // if the response or context data have another type, and the empty catch
-                        // then drops the response without touching the async status.
+                        // if the response or context data have another type, and the catch then
+                        // ends the request in ERROR, as does a reply that cannot be converted.
                         ModBusTransactionInfo tinfo = (ModBusTransactionInfo)TBaseInfo;
                         ISDKMODBUSProtocol protocol = (ISDKMODBUSProtocol)locCtxInfo.ProtocolData;
 
@@ -106,7 +106,9 @@ namespace CWGenericXPBase
                         locCtxInfo.AsyncStatus.Status = enumSDKAsyncStatus.SDK_ASYNC_STATUS_DONE;
                     }
                     catch
-                    { }
+                    {
+                        locCtxInfo.AsyncStatus.Status = enumSDKAsyncStatus.SDK_ASYNC_STATUS_ERROR;
+                    }
                     break;
 
             }
@@ -158,11 +160,10 @@ namespace CWGenericXPBase
             
             try
             {
-              // If data is neither HART nor Modbus, this cast throws and the catch leaves pStatus
-              // untouched, so the caller gets neither WORKING nor ERROR.
+              // If data is neither HART nor Modbus, this cast throws and the catch reports ERROR.
               MODBUSProtocol = (ISDKMODBUSProtocol)data;
-              // Stays UNSENT when the command type matches no case, and then no transaction is
-              // built.
+              // Stays UNSENT when the command type matches no case; then no transaction is built
+              // and the request ends in ERROR.
               MODBUS_COMMAND ModBusCommand = MODBUS_COMMAND.UNSENT;
               switch ((enumSDKModBusCommandType)MODBUSProtocol.CommandType)
               {
@@ -214,6 +215,7 @@ namespace CWGenericXPBase
                                                    ,(BaseContextInfo)new CommServerContextInfo(pStatus, data, DIRECT_PROTOCOL.MODBUS));
                   break;
                 case MODBUS_COMMAND.UNSENT:
+                  pStatus.Status = enumSDKAsyncStatus.SDK_ASYNC_STATUS_ERROR;
                   break;
                 case MODBUS_COMMAND.RHOLDREG:
                 case MODBUS_COMMAND.LOCALSPECIFIC:
@@ -229,7 +231,7 @@ namespace CWGenericXPBase
                 default:
                                     // All remaining commands, the writes and the event counter
                                     // among them, need RequestData as UInt16[]; any other type
-                                    // throws, and the catch leaves the status unset.
+                                    // throws, and the catch reports ERROR.
                                     tinfo = new ModBusTransactionInfo(null
                                                    ,ModBusCommand
                                                    ,Convert.ToByte(CommModule.BusAddress)
@@ -250,6 +252,7 @@ namespace CWGenericXPBase
             catch
             {
               MODBUSProtocol = null;
+              pStatus.Status = enumSDKAsyncStatus.SDK_ASYNC_STATUS_ERROR;
             }
           }
         }

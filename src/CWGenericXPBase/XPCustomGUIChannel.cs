@@ -786,6 +786,9 @@ namespace XPComponent.CustomSDK1Manager
       catch
       {
         result = false;
+        // the schema may have opened before the configuration failed
+        if (sc != null)
+          sc.Close();
       }
       if (result)
       {

@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Linq;
 using System.Threading;
+using CWGenericBase;
 using CWGenericXPBase;
 using SDKTYPELIBLib;
 using Xunit;
@@ -63,28 +64,26 @@ namespace XPComponent.Tests
     }
 
     [Fact]
-    public void ARefusedRequestEndsInError()
+    public void RefusedUnknownOrMalformedRequestsAndRepliesWithoutDataEndInError()
     {
       Host host = new Host();
+      AsyncStatus unknown = Send(host, new ModbusRequest { CommandType = 99 });
+      AsyncStatus wrongData = Send(host, new ModbusRequest { CommandType = (int)enumSDKModBusCommandType.SDK_MODBUS_WRITEHOLDINGREGISTER, RequestData = "77" });
+      // the comm module hands back a request that got no reply
+      AsyncStatus noReply = new AsyncStatus();
+      SDKCommServer server = (SDKCommServer)host.Start<TestModule>("M").Manager.CreateCommunicationObject();
+      server.OnTransactionResponse(new ModBusTransactionInfo(null, MODBUS_COMMAND.RHOLDREG, 1, 0, 1, null,
+        new SDKCommServer.CommServerContextInfo(noReply, new ModbusRequest(), SDKCommServer.DIRECT_PROTOCOL.MODBUS)));
       host.Comm.Device = null;
+      AsyncStatus refused = Send(host, new ModbusRequest { CommandType = (int)enumSDKModBusCommandType.SDK_MODBUS_READHOLDINGREGISTER, RegisterQuantity = 1 });
 
-      AsyncStatus status = Send(host, new ModbusRequest { CommandType = (int)enumSDKModBusCommandType.SDK_MODBUS_READHOLDINGREGISTER, RegisterQuantity = 1 });
-
-      Assert.Equal(enumSDKAsyncStatus.SDK_ASYNC_STATUS_ERROR, status.Status);
+      Assert.All(new[] { unknown, wrongData, noReply, refused }, status => Assert.Equal(enumSDKAsyncStatus.SDK_ASYNC_STATUS_ERROR, status.Status));
     }
 
     [Fact]
-    public void HartRequestsAndUnknownCommandsLeaveTheStatusAsItWas()
+    public void HartRequestsLeaveTheStatusAsItWas()
     {
-      Host host = new Host();
-
-      AsyncStatus hart = Send(host, new HartRequest());
-      AsyncStatus unknown = Send(host, new ModbusRequest { CommandType = 99 });
-      AsyncStatus noData = Send(host, new ModbusRequest { CommandType = (int)enumSDKModBusCommandType.SDK_MODBUS_WRITEHOLDINGREGISTER });
-
-      Assert.Equal(Unset, hart.Status);
-      Assert.Equal(Unset, unknown.Status);
-      Assert.Equal(Unset, noData.Status);
+      Assert.Equal(Unset, Send(new Host(), new HartRequest()).Status);
     }
 
     private static AsyncStatus Send(Host host, object data)

@@ -46,6 +46,9 @@ namespace XPComponent.Tests
       level.Value = 55f;
       Assert.Equal(55f, values.Values.Last());
 
+      // a callback detached while enabled no longer counts as enabled
+      Recorder other = new Recorder().Attach(values.Observer);
+      other.Observer.Detach(other.Handle);
       values.Observer.Disable(values.Handle);
       int count = values.Values.Length;
       level.Value = 60f;
@@ -56,7 +59,7 @@ namespace XPComponent.Tests
     [Theory]
     [InlineData(DATATYPES.DATATYPE_BYTE, (byte)10, "5.0", typeof(decimal))]
     [InlineData(DATATYPES.DATATYPE_UINT, (ushort)300, "150.0", typeof(decimal))]
-    [InlineData(DATATYPES.DATATYPE_INT, 100, "50.0", typeof(decimal))]
+    [InlineData(DATATYPES.VT_UNSIGNED32, 3000000000u, "1500000000.0", typeof(decimal))]
     [InlineData(DATATYPES.DATATYPE_SHORT, (short)-20, "-10.0", typeof(decimal))]
     [InlineData(DATATYPES.DATATYPE_FLOAT, 2.5f, "1.25", typeof(float))]
     [InlineData(DATATYPES.DATATYPE_ASCIISTRING, "ab**", "ab", typeof(string))]
@@ -128,10 +131,12 @@ namespace XPComponent.Tests
     // A module's callback that detaches itself when it sees the given value.
     class DetachingRecorder : Recorder
     {
+      public object LeaveOn = 99f;
+
       public override void Update(int hCallback, object Value)
       {
         base.Update(hCallback, Value);
-        if (Equals(Value, 99f))
+        if (Equals(Value, LeaveOn))
           Observer.Detach(Handle);
       }
     }
@@ -143,6 +148,7 @@ namespace XPComponent.Tests
       ISDKManager manager = host.Start<TestModule>("M").Manager;
       ISDKObserver observer = manager.GetObjectObserver(manager.GetObjectID(enumSDKAccessType.enOutput, "Level")).GetStdAttributeObserver(enumSDKStdAttributeObserver.SDKOBS_VALUE);
       Recorder leaving = new DetachingRecorder().Attach(observer), staying = new Recorder().Attach(observer);
+      Recorder last = new DetachingRecorder { LeaveOn = 80f }.Attach(observer);
       CWGenericDataType level = host.BO.GetObject(DATASET.DS_DEVICE, Host.LevelId);
 
       level.Value = 99f;
@@ -150,9 +156,34 @@ namespace XPComponent.Tests
 
       Assert.Equal(99f, leaving.Values.Last());
       Assert.Equal(new object[] { 99f, 70f }, staying.Values.Skip(staying.Values.Length - 2));
-      Assert.True(host.BO.IsObservingValue(DATASET.DS_DEVICE, Host.LevelId));
       observer.Detach(staying.Handle);
+      Assert.True(host.BO.IsObservingValue(DATASET.DS_DEVICE, Host.LevelId));
+      // the last callback leaves inside an update: the data object stops calling the observer
+      level.Value = 80f;
+      Assert.Equal(80f, last.Values.Last());
+      Assert.Null(level.ValueGUIDelegates);
       Assert.False(host.BO.IsObservingValue(DATASET.DS_DEVICE, Host.LevelId));
+    }
+
+    [Fact]
+    public void ACallbackThatDetachesDuringShowObjectIsRemovedAfterIt()
+    {
+      Host host = new Host();
+      ISDKManager manager = host.Start<TestModule>("M").Manager;
+      ISDKDDObjectID id = manager.GetObjectID(enumSDKAccessType.enOutput, "Level");
+      ISDKObjectObserver objectObserver = manager.GetObjectObserver(id);
+      Recorder values = Recorder.Observe(manager, id, enumSDKStdAttributeObserver.SDKOBS_VALUE);
+      // custom01 sends its first update through ShowObject as the callback is enabled
+      new DetachingRecorder { LeaveOn = true }.Attach(objectObserver.GetStdAttributeObserver(enumSDKStdAttributeObserver.SDKOBS_CUSTOM01));
+      DetachingRecorder available = new DetachingRecorder();
+      available.Attach(objectObserver.GetStdAttributeObserver(enumSDKStdAttributeObserver.SDKOBS_AVAILABLE));
+      available.LeaveOn = true;
+
+      host.Manager.ShowObject(enumSDKAccessType.enOutput, host.BO.GetObject(DATASET.DS_DEVICE, Host.LevelId));
+      values.Observer.Detach(values.Handle);
+
+      // with no callback left the object observer has left the manager, which builds a new one
+      Assert.NotSame(objectObserver, manager.GetObjectObserver(id));
     }
   }
 }

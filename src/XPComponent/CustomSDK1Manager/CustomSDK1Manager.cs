@@ -470,8 +470,11 @@ namespace XPComponent.CustomSDK1Manager
 			if (Modules.Contains(hCallback))
 			{
 				ModuleInfoType moduleInfo = (ModuleInfoType) Modules[hCallback];
-			
-				moduleInfo.bEnabled = false;
+
+				// An enabled callback is disabled first, so the enabled count, the parent and the
+				// subclass's data object delegate are released as by Disable.
+				if (moduleInfo.bEnabled)
+					Disable(hCallback);
 				// While an update loop runs, the removal is deferred to RemoveDirtyObservers. The
 				// flag is also set on the copy in ModulesUpdate; Clone is shallow, so both tables
 				// normally hold the same object.
@@ -619,6 +622,7 @@ namespace XPComponent.CustomSDK1Manager
 				}
 			}
 			m_bUpdating=false;
+			RemoveDirtyObservers();
 		}
 		public override void Enable(int hCallback)
 		{
@@ -733,6 +737,7 @@ namespace XPComponent.CustomSDK1Manager
 				}
 			}
 			m_bUpdating=false;
+			RemoveDirtyObservers();
 		}
 		public override void Enable(int hCallback)
 		{

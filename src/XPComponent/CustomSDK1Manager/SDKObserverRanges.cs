@@ -177,8 +177,9 @@ namespace XPComponent.CustomSDK1Manager
             break;
           case DATATYPES.VT_UNSIGNED32:
             // Types not listed fall through unscaled. Real values stay float; the integer types
-            // become decimal.
-            Result = Convert.ToInt32(objValue) * Convert.ToDecimal(m_DataObject.ScalingFactor);
+            // become decimal. Int64 holds every 32-bit value, unsigned ones above Int32.MaxValue
+            // as well as negative ones.
+            Result = Convert.ToInt64(objValue) * Convert.ToDecimal(m_DataObject.ScalingFactor);
             break;
           case DATATYPES.VT_INTEGER16:
             Result = Convert.ToInt16(objValue) * Convert.ToDecimal(m_DataObject.ScalingFactor);

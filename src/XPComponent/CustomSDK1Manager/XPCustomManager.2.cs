@@ -165,7 +165,8 @@ namespace XPComponent.CustomSDK1Manager
 							Value = Convert.ToByte(objValue) * Convert.ToDecimal(m_DataObject.ScalingFactor);
 							break;
 						case(CWBaseDefinitions.DATATYPES.DATATYPE_INT):
-							Value = Convert.ToInt32(objValue) * Convert.ToDecimal(m_DataObject.ScalingFactor);
+							// Int64 holds every 32-bit value, signed or unsigned.
+							Value = Convert.ToInt64(objValue) * Convert.ToDecimal(m_DataObject.ScalingFactor);
 							break;
 						case(CWBaseDefinitions.DATATYPES.DATATYPE_UINT):
 							Value = Convert.ToUInt16(objValue) * Convert.ToDecimal(m_DataObject.ScalingFactor);
@@ -731,6 +732,9 @@ namespace XPComponent.CustomSDK1Manager
 			catch
 			{
 				bReadOK		= false;
+				// the schema may have opened before the data file failed
+				if (fileSchema != null)
+					fileSchema.Close();
 			}
 
 			if(bReadOK)

@@ -805,6 +805,7 @@ namespace XPComponent.CustomSDK1Manager
                     // already-started branch.
                     IntPtr p = Marshal.GetComInterfaceForObject(mod, typeof(ISDKModule));
                     object ret = Marshal.GetObjectForIUnknown(p);
+                    Marshal.Release(p);
                     pSDKAsyncObject.Result = ret;
                     pSDKAsyncObject.Status = enumSDKAsyncStatus.enumSDKAsyncStatusRunning;
                 }
