@@ -144,17 +144,17 @@ namespace CWGenericXPBase
         {
           // A request the toolkit hands over as a HART protocol object is accepted here but never
           // sent, and its status is left unchanged.
-          ISDKHProtocol HartPorotocol = null;
+          ISDKHProtocol HartProtocol = null;
           try
           {
-            HartPorotocol = (ISDKHProtocol)data;
+            HartProtocol = (ISDKHProtocol)data;
           }
           catch
           {
-            HartPorotocol = null;
+            HartProtocol = null;
           }
 
-          if (HartPorotocol == null)
+          if (HartProtocol == null)
           {
             ISDKMODBUSProtocol MODBUSProtocol = null;
             
@@ -203,7 +203,7 @@ namespace CWGenericXPBase
                                                    ,Convert.ToByte(CommModule.BusAddress)
                                                    ,(byte)MODBUSProtocol.MEIType
                                                    ,(byte[])MODBUSProtocol.RequestData
-                                                   ,(BaseContextInfo)new CommServerContextInfo(pStatus, data, DIRECT_PROTOCOL.MODBUS));
+                                                   ,new CommServerContextInfo(pStatus, data, DIRECT_PROTOCOL.MODBUS));
                   break;
                 case MODBUS_COMMAND.RMHOLDREG:
                   // Multiple holding reads pass SubFunction and the request registers, packed to
@@ -212,7 +212,7 @@ namespace CWGenericXPBase
                                                    ,Convert.ToByte(CommModule.BusAddress)
                                                    ,(byte)MODBUSProtocol.SubFunction
                                                    ,BaseFunctions.ConvertUInt16ArrayToByteArray((UInt16[])MODBUSProtocol.RequestData)
-                                                   ,(BaseContextInfo)new CommServerContextInfo(pStatus, data, DIRECT_PROTOCOL.MODBUS));
+                                                   ,new CommServerContextInfo(pStatus, data, DIRECT_PROTOCOL.MODBUS));
                   break;
                 case MODBUS_COMMAND.UNSENT:
                   pStatus.Status = enumSDKAsyncStatus.SDK_ASYNC_STATUS_ERROR;
@@ -226,7 +226,7 @@ namespace CWGenericXPBase
                                                    ,(UInt16)MODBUSProtocol.RegisterStart
                                                    ,(UInt16)MODBUSProtocol.RegisterQuantity
                                                    ,null
-                                                   ,(BaseContextInfo)new CommServerContextInfo(pStatus, data, DIRECT_PROTOCOL.MODBUS));
+                                                   ,new CommServerContextInfo(pStatus, data, DIRECT_PROTOCOL.MODBUS));
                   break;
                 default:
                                     // All remaining commands, the writes and the event counter
@@ -238,7 +238,7 @@ namespace CWGenericXPBase
                                                    ,(UInt16)MODBUSProtocol.RegisterStart
                                                    ,(UInt16)MODBUSProtocol.RegisterQuantity
                                                    ,BaseFunctions.ConvertUInt16ArrayToByteArray((UInt16[])MODBUSProtocol.RequestData)
-                                                   ,(BaseContextInfo)new CommServerContextInfo(pStatus, data, DIRECT_PROTOCOL.MODBUS));
+                                                   ,new CommServerContextInfo(pStatus, data, DIRECT_PROTOCOL.MODBUS));
                   break;
               }
               // WORKING only means the module took the request; DONE is set later in
