@@ -201,7 +201,7 @@ namespace XPComponent.CustomSDK1Manager
                 if(m_sdkConfigurator.LoadSDKConfig(DTMModule.DtmDataPath) == true)
                     m_sdkConfigurator.GetModuleInfo(m_GUIModuleTemplates, m_SDKModuleTemplates);
 
-                if (BaseFunctions.FindWindow(null, "CWTestTool").Equals(new System.IntPtr(0)) == false)
+                if (BaseFunctions.FindWindow(null, "CWTestTool").Equals(System.IntPtr.Zero) == false)
                 {
                     if(Tracer.IsEnabled) Tracer.Trace (TRACE_MODULE.TM_GENERAL, TRACE_LEVEL.TL_ERROR, "Connecting to CWTestTool...");
                     StartSDKModule("SDKTestToolModule", "CWTESTTOOL.MODULECP", "", 0);
@@ -366,7 +366,6 @@ namespace XPComponent.CustomSDK1Manager
 
         public void CloseActiveX(Int64 lFunctionID, string strInvokeId)
         {
-            string ActiveXId = strInvokeId;
             enumSDKQueryDisconnectResult qres;
             int iQueryRetries = 0;
 
@@ -812,7 +811,7 @@ namespace XPComponent.CustomSDK1Manager
                 else
                 {
                     // trigger error
-                    pSDKAsyncObject.Status = (enumSDKAsyncStatus)(-1);
+                    pSDKAsyncObject.Status = enumSDKAsyncStatus.SDK_ASYNC_STATUS_ERROR;
                 }
             }
         }
