@@ -231,8 +231,7 @@ namespace XPComponent.CustomSDK1Manager
           {
             if (Info_Iterate.Channel == Channel)
             {
-              ObjectObserverInfo Info = Info_Iterate;
-              Info.lAttachedCounter = Info.lAttachedCounter + 1;
+              Info_Iterate.lAttachedCounter = Info_Iterate.lAttachedCounter + 1;
             }
           }
         }
@@ -273,8 +272,7 @@ namespace XPComponent.CustomSDK1Manager
           {
             if (Info_Iterate.Channel == Channel)
             {
-              ObjectObserverInfo Info = Info_Iterate;
-              Info.bEnabled = true;
+              Info_Iterate.bEnabled = true;
 
               if (enAccessMode == enumSDKAccessType.enumSDKAccess_Static)
                 Info_Iterate.ObjectObserver.ShowObject(Info_Iterate.Channel.GetObject(DATASET.DATASET_PRM, hCallback));
@@ -314,8 +312,7 @@ namespace XPComponent.CustomSDK1Manager
           {
             if (Info_Iterate.Channel == Channel)
             {
-              ObjectObserverInfo Info = Info_Iterate;
-              Info.bEnabled = false;
+              Info_Iterate.bEnabled = false;
             }
           }
         }
@@ -365,11 +362,10 @@ namespace XPComponent.CustomSDK1Manager
 
             if (Info_Iterate.Channel == Channel)
             {
-              ObjectObserverInfo Info = Info_Iterate;
-              Info.ObjectObserver.Release();
+              Info_Iterate.ObjectObserver.Release();
 
               // Observerobjekt loeschen
-              if ((Info.lAttachedCounter = Info.lAttachedCounter - 1) == 0)
+              if ((Info_Iterate.lAttachedCounter = Info_Iterate.lAttachedCounter - 1) == 0)
               {
                 Arr.Remove(Info_Iterate);
                 bReady = true;
