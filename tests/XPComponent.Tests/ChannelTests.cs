@@ -22,7 +22,6 @@ namespace XPComponent.Tests
       return host;
     }
 
-    // Job 16
     [Fact]
     public void TheChannelsGuiConnectorWrapsSdkModulesAndHandsThemToTheManager()
     {
@@ -73,7 +72,7 @@ namespace XPComponent.Tests
       Assert.Equal(6, host.Dtm.Tracer.Lines.Count(line => line.Contains("Invalid GUIConector")));
     }
 
-    // Job 10, a channel's observers: each channel opened through its own GUI connector gets the manager.
+    // Each channel opened through its own GUI connector gets the manager.
     [Fact]
     public void AChannelOpenedThroughItsGuiConnectorShowsItsObjectToItsOwnObserversOnly()
     {
@@ -101,7 +100,6 @@ namespace XPComponent.Tests
       Assert.Empty(values[1].Values);
     }
 
-    // Job 17
     [Fact]
     public void TheProxyPassesModuleCallsInwardAndManagerCallsToTheHost()
     {

@@ -29,7 +29,7 @@ namespace XPComponent.Tests
   {
     const enumSDKAsyncStatus Unset = (enumSDKAsyncStatus)0;
 
-    // Job 14: a module's request for each command type, answered by the device on the bus.
+    // A module's request for each command type, answered by the device on the bus.
     [Theory]
     [InlineData(enumSDKModBusCommandType.SDK_MODBUS_READHOLDINGREGISTER, 2, 3, null, "20,30,40", 0)]
     [InlineData(enumSDKModBusCommandType.SDK_MODBUS_READHOLDINGREGISTER, 15, 3, null, "", 2)]

@@ -13,7 +13,6 @@ namespace XPComponent.Tests
   {
     const enumSDKAccessType Offline = enumSDKAccessType.SDK_ACCESS_OFFLINE, Online = enumSDKAccessType.enOutput;
 
-    // Job 11
     [Fact]
     public void MenuCallsReachTheBusinessObjectWithTheirDataSet()
     {
@@ -76,7 +75,6 @@ namespace XPComponent.Tests
       Assert.Equal(new object[] { 30f }, values.Values);
     }
 
-    // Job 12
     [Fact]
     public void DDInformationDescribesTheDtm()
     {
@@ -99,7 +97,6 @@ namespace XPComponent.Tests
       Assert.Equal("en", info.LanguageIdentifier);
     }
 
-    // Job 13
     [Fact]
     public void MessageBoxMapsTypesButtonsAndAnswers()
     {

@@ -13,7 +13,6 @@ namespace XPComponent.Tests
     const enumSDKQueryDisconnectResult Ok = enumSDKQueryDisconnectResult.enumSDKQueryDisconnectResultOk;
     const enumSDKQueryDisconnectResult NotOk = enumSDKQueryDisconnectResult.enumSDKQueryDisconnectResultNotOk;
 
-    // Job 1
     [Fact]
     public void InitializeHooksTheDtmEventsAndReleaseDisconnectsModules()
     {
@@ -42,7 +41,6 @@ namespace XPComponent.Tests
       Assert.True(module.Disconnected);
     }
 
-    // Job 3
     [Fact]
     public void GetFunctionsAddsOneUserFunctionPerGuiTemplate()
     {
@@ -71,7 +69,6 @@ namespace XPComponent.Tests
       Assert.Equal(2, functions.Entries.Count);
     }
 
-    // Job 4
     [Fact]
     public void ProgIdsComeFromTheConfigurationThenTheHostsFunctions()
     {
@@ -92,7 +89,6 @@ namespace XPComponent.Tests
       Assert.Throws<NullReferenceException>(() => host.Manager.GetInnerProgID(999));
     }
 
-    // Job 5
     [Fact]
     public void GuiModulesGetUniqueNamesStateLanguageAndTheirInitString()
     {
@@ -148,7 +144,6 @@ namespace XPComponent.Tests
       Assert.True(module.Disconnected);
     }
 
-    // Job 6
     [Fact]
     public void SdkModulesStartByTypeOnceAndByProgIdNotUnderMono()
     {
@@ -195,7 +190,6 @@ namespace XPComponent.Tests
       Assert.Empty(host.Dtm.ActiveX.OpenRequests);
     }
 
-    // Job 7
     [Fact]
     public void RequestModuleOpensGuisGivesStartedModulesAndStartsConfiguredOnes()
     {
@@ -224,7 +218,6 @@ namespace XPComponent.Tests
       Assert.Equal(default(enumSDKAsyncStatus), unconfigured.Status);
     }
 
-    // Job 8
     [Fact]
     public void StateAndLanguageReachEveryStartedModule()
     {

@@ -11,7 +11,6 @@ namespace XPComponent.Tests
 {
   public class ObserverTests
   {
-    // Job 9
     [Fact]
     public void GetObjectIdFindsObjectsOfTheBusinessObjectAndOfAChannel()
     {
@@ -32,7 +31,6 @@ namespace XPComponent.Tests
       Assert.Null(host.Manager.GetObjectID(channel, enumSDKAccessType.enOutput, "Level"));
     }
 
-    // Job 10
     [Fact]
     public void ValueChangesReachEnabledCallbacksUntilTheLastIsDisabled()
     {

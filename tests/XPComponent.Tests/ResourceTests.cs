@@ -5,7 +5,6 @@ namespace XPComponent.Tests
 {
   public class ResourceTests
   {
-    // Job 15
     [Fact]
     public void ResourcesComeFromDianavAndDianavlocInTheDtmsLanguage()
     {
